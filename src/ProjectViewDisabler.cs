@@ -1,0 +1,9 @@
+using UnityEditor;
+using UnityEngine;
+
+/// <summary>
+/// Has no members, so it adds no behaviour.
+/// </summary>
+[ExecuteInEditMode]
+public class ProjectViewDisabler : MonoBehaviour {
+}

@@ -1,0 +1,20 @@
+using System;
+
+namespace SFB
+{
+    /// <summary>
+    /// Async variants hand the same result to the callback instead of returning it.
+    /// </summary>
+    public interface IStandaloneFileBrowser
+    {
+        string[] OpenFilePanel(string title, string directory, ExtensionFilter[] extensions, bool multiselect);
+        string[] OpenFolderPanel(string title, string directory, bool multiselect);
+        /// <summary>
+        /// Returns one path, unlike the open panels' arrays.
+        /// </summary>
+        string SaveFilePanel(string title, string directory, string defaultName, ExtensionFilter[] extensions);
+        void OpenFilePanelAsync(string title, string directory, ExtensionFilter[] extensions, bool multiselect, Action<string[]> cb);
+        void OpenFolderPanelAsync(string title, string directory, bool multiselect, Action<string[]> cb);
+        void SaveFilePanelAsync(string title, string directory, string defaultName, ExtensionFilter[] extensions, Action<string> cb);
+    }
+}
