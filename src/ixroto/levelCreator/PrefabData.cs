@@ -390,6 +390,18 @@ namespace ixroto.levelCreator {
 
         static float Volume(Bounds a) { return a.size.x * a.size.y * a.size.z; }
 
+        /// <summary>
+        /// Area of the mesh's triangles that face dir, each counted by its projection on dir.
+        /// </summary>
+        static float CalculateFacingArea(Mesh mesh, Vector3 dir) {
+            var v = mesh.vertices;
+            var t = mesh.triangles;
+            float area = 0;
+            for (int i = 0; i + 2 < t.Length; i += 3)
+                area += Mathf.Max(0, Vector3.Dot(Vector3.Cross(v[t[i + 1]] - v[t[i]], v[t[i + 2]] - v[t[i]]) / 2, dir.normalized));
+            return area;
+        }
+
         internal int hitCount { get => generatedBy.Count; set { } }
 
         public Texture icon => assetPreview;
@@ -437,7 +449,7 @@ namespace ixroto.levelCreator {
         public void UpdateOrder(List<PrefabData> prefabDatas) {
         }
 
-        static Transform tempTr => st.tempTransform;
+        static Transform tempTr => SharedState.tempTransform;
         T Log<T>(T t, string s = null) { if (logOut != null) logOut += $"{s}:{t}\n";return t; }
         public float GetDistanceFromMouseScore() {
             Vector3 v = camera.WorldToViewportPoint(boundsCenter2 + transform.forward * 0.1f);
@@ -528,6 +540,7 @@ namespace ixroto.levelCreator {
 
         [ContextMenu("showSource")]
         public void ShowSource() {
+            Debug.Log(source.name + " " + source.PrefabSource, source.PrefabSource);
         }
 
         public override string ToString()
@@ -602,7 +615,7 @@ namespace ixroto.levelCreator {
             // swapped forward/left pair does not count as rect.
             if (success.Count == 4) return Mirror.Cube;
             else if (success.Count == 2 && success[0] == Vector3.forward && success[1] == Vector3.left) return Mirror.rect;
-            else if (success.Count == 1) return success[0] == Vector3.forward ? Mirror.forward : success[0] == Vector3.left ? Mirror.left : Mirror.corner;
+            else if (success.Count == 1) return success[0] == Vector3.forward ? Mirror.vertical : success[0] == Vector3.left ? Mirror.horizontal : success[0] == (Vector3.forward + Vector3.left).normalized ? Mirror.CornerA : Mirror.CornerB;
             else return Mirror.None;
         }
 
