@@ -61,7 +61,7 @@ public static class Program {
         return levelCreator;
     }
 
-    static PrefabData Prefab(GameObject cube, int id, string name, string dir, PrefabDataGroup group, Vector3 size, Vector3 center) {
+    public static PrefabData Prefab(GameObject cube, int id, string name, string dir, PrefabDataGroup group, Vector3 size, Vector3 center) {
         var go = new GameObject(name);
         var mesh = new Mesh { name = name };
         mesh.vertices = cube.GetComponent<MeshFilter>().sharedMesh.vertices.Select(v => Vector3.Scale(v, size) + center).ToArray();
