@@ -12,7 +12,7 @@ namespace SFB
     {
         static string Ask(string title, string directory, ExtensionFilter[] extensions, string defaultName)
         {
-            Console.WriteLine($"[{title}] in {directory}" + string.Concat((extensions ?? new ExtensionFilter[0]).Select(f => $" {f.Name}(*.{string.Join(", *.", f.Extensions)})"))
+            Console.WriteLine($"[{title}] in {directory}" + string.Concat((extensions ?? new ExtensionFilter[0]).Select(f => $" {f.Name}: *.{string.Join(" *.", f.Extensions)}"))
                 + (defaultName != null ? $" name [{defaultName}]" : "") + ":");
             var answer = Console.In.ReadLine();
             if (answer == null) return null;

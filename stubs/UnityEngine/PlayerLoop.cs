@@ -185,7 +185,8 @@ namespace UnityEngine {
             }
         }
 
-        internal static void PrintException(Exception e) => Console.WriteLine(e.GetType().Name + ": " + e.Message + "\n" + e.StackTrace);
+        internal static void PrintException(Exception e) => Console.WriteLine(e.GetType().Name + ": " + e.Message + "\n"
+            + string.Join("\n", e.StackTrace.Split('\n').TakeWhile(l => !l.Contains("InvokeStub_") && !l.Contains("System.Reflection"))));
 
         /// <summary>
         /// One typed line: its commands (separated by ';') make one frame's input. "press" lets the
