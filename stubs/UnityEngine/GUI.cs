@@ -20,11 +20,7 @@ namespace UnityEngine {
     }
     public class GUISkin : ScriptableObject {
         public GUIStyle box = new GUIStyle { name = "box" }, button = new GUIStyle { name = "button" }, verticalScrollbar = new GUIStyle { name = "verticalscrollbar" };
-        public GUIStyle[] customStyles = new GUIStyle[0];
-        public GUIStyle FindStyle(string styleName) {
-            foreach (var s in new[] { box, button, verticalScrollbar }) if (s?.name == styleName) return s;
-            return Array.Find(customStyles, s => s?.name == styleName);
-        }
+        public GUIStyle FindStyle(string styleName) => Array.Find(new[] { box, button, verticalScrollbar }, s => s?.name == styleName);
     }
     public class GUIContent {
         public string text;

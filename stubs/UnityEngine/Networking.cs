@@ -1,7 +1,7 @@
 // Engine stand-in: forms and web requests, really posted as multipart/form-data through HttpClient
 // (which honours the http_proxy setting). Own code, only the members the project calls.
 using System;
-using System.Collections.Generic;
+using System.Threading.Tasks;
 using System.Net.Http;
 using System.Net.Http.Headers;
 
@@ -26,8 +26,6 @@ namespace UnityEngine.Networking {
     public class UnityWebRequest : IDisposable {
         readonly string url;
         readonly HttpContent content;
-        public long responseCode { get; private set; }
-        public string error { get; private set; }
 
         UnityWebRequest(string url, HttpContent content) { this.url = url; this.content = content; }
 
@@ -38,10 +36,9 @@ namespace UnityEngine.Networking {
             var op = new UnityWebRequestAsyncOperation { webRequest = this };
             try {
                 using var client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
-                using var response = client.PostAsync(url, content).GetAwaiter().GetResult();
-                responseCode = (long)response.StatusCode;
-            } catch (Exception e) {
-                error = e.Message;
+                client.PostAsync(url, content).GetAwaiter().GetResult().Dispose();
+            } catch (HttpRequestException) {
+            } catch (TaskCanceledException) {
             }
             op.isDone = true;
             return op;

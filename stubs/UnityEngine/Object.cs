@@ -41,7 +41,6 @@ namespace UnityEngine {
         public int GetInstanceID() => instanceId;
         public override int GetHashCode() => instanceId;
         public override bool Equals(object other) => ReferenceEquals(this, other);
-        public override string ToString() => name;
 
         public static bool operator ==(Object a, Object b) {
             bool an = a is null || a.destroyed, bn = b is null || b.destroyed;
@@ -84,12 +83,6 @@ namespace UnityEngine {
             (T)Clone(original, t => { t.position = position; t.rotation = rotation; });
 
         static Object Clone(Object original, Action<Transform> place) {
-            if (original is ScriptableObject so) {
-                var copy = (ScriptableObject)Activator.CreateInstance(so.GetType(), true);
-                CopyFields(so, copy, new Dictionary<Object, Object>());
-                copy.name = so.name + "(Clone)";
-                return copy;
-            }
             var srcGo = original is Component oc ? oc.gameObject : (GameObject)original;
             var map = new Dictionary<Object, Object>();
             var go = CopyTree(srcGo, map);

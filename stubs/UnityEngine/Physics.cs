@@ -70,7 +70,6 @@ namespace UnityEngine {
         public Collider collider { get; internal set; }
         public float distance { get; set; }
         public Vector3 point { get; set; }
-        public Transform transform => collider ? collider.transform : null;
     }
 
     public class Collider : Component {
@@ -136,7 +135,6 @@ namespace UnityEngine {
 
     public static class Physics {
         public const int DefaultRaycastLayers = ~(1 << 2);
-        public const int AllLayers = ~0;
 
         public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity) {
             var hits = new RaycastHit[1000];
