@@ -39,8 +39,10 @@ public class EditorJobTests {
         Play.Run("scroll -1", "scroll -1", "");
         Assert.Same(second, lc.preview);
         Assert.Contains(" page:2", PlayerLoop.screen);
+        PlacesOnMouse0(lc, second);
 
-        Play.Run("scroll 1", "scroll 1", "");
+        lc = Play.Start();
+        Play.Run("click lock cursor", "");
         var old = lc.preview;
         Assert.Equal("wall window", old.name);
         var generators = old.generatedBy.ToArray();
@@ -51,6 +53,18 @@ public class EditorJobTests {
         Assert.Equal(generators, swapped.generatedBy);
         Assert.All(generators, g => Assert.Contains(swapped, g.nearbyGenerated));
         Assert.Same(swapped, bs.occupied[swapped.slot]);
+        Play.Run("");
+        PlacesOnMouse0(lc, swapped);
+    }
+
+    static void PlacesOnMouse0(LevelCreator lc, PrefabData piece) {
+        var pos = piece.pos;
+        Play.Run("press Mouse0");
+        Assert.Same(piece, lc.selection);
+        Assert.Contains(piece, lc.placed);
+        Assert.True(pos == piece.pos);
+        Assert.Contains(piece.name + " generated", Play.Log.ToString());
+        Assert.DoesNotContain("Exception", Play.Log.ToString());
     }
 
     [Fact]
@@ -63,6 +77,7 @@ public class EditorJobTests {
         Play.Run("press Mouse0");
         Assert.Same(Play.Seed, lc.selection);
         Assert.True(lc.lockSelection);
+        Assert.DoesNotContain("Exception", Play.Log.ToString());
     }
 
     [Fact]

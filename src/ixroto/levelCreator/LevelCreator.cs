@@ -317,7 +317,7 @@ namespace ixroto.levelCreator
                     preview = mouseOverGUI;
                     mouseOverGUI = null;
                 }
-                else if (prefered)
+                else if (prefered && !mouseRight)
                 {
                     // The exact preferred instance wins. Otherwise any candidate with the same id
                     // is used.
@@ -326,15 +326,13 @@ namespace ixroto.levelCreator
                         preview = previewList.FirstOrDefault(a => a.id == prefered?.id);
                 }
                 if (!preview && !mouseRight)
-                {
                     preview = previewList.FirstOrDefault();
-                    if (preview)
-                    {
-                        holdOffset = preview.pos - cameraTr.position;
-                        holdRotation = cameraTr.forward;
-                    }
+                if (preview && !mouseRight)
+                {
+                    holdOffset = preview.pos - cameraTr.position;
+                    holdRotation = cameraTr.forward;
                 }
-                if (mouseRight)
+                if (mouseRight && preview)
                 {
                     preview.pos = cameraTr.position + Quaternion.FromToRotation(holdRotation, cameraTr.forward) * holdOffset;
                 }
@@ -498,6 +496,7 @@ namespace ixroto.levelCreator
                 preview =prefered = Instantiate(newPrefeb, p.pos, p.rot);
                 p = preview;
                 p.generatedBy = localP.generatedBy;
+                p.hit = localP.hit;
                 p.hitCount = localP.hitCount;
                 p.sameMaterial = localP.sameMaterial;
                 p.source.pointsMatch = localP.source.pointsMatch;
