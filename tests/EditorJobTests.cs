@@ -24,9 +24,7 @@ public class EditorJobTests {
         Play.Run("click lock cursor", "");
         var preview = lc.preview;
         Assert.Same(lc.previewList.OrderBy(p => p.GetDistanceFromMouseScore()).First(), preview);
-        Play.Run("press Mouse0");
-        Assert.Same(preview, lc.selection);
-        Assert.Contains(preview, lc.placed);
+        PlacesOnMouse0(lc, preview);
         Assert.Equal(lc.mainScene, preview.gameObject.scene);
         Assert.Contains(preview.name + " generated 3", Play.Log.ToString());
     }
