@@ -32,7 +32,7 @@ public class EditorJobTests {
     [Fact]
     public void WheelPagesAndTabSwapsVariantKeepingLinks() {
         var lc = Play.Start();
-        Play.Run("click lock cursor", "");
+        Play.Run("press Tab; press Mouse3", "click lock cursor", "");
         var second = lc.previewList[1];
         Play.Run("scroll -1", "scroll -1", "");
         Assert.Same(second, lc.preview);
@@ -98,13 +98,19 @@ public class EditorJobTests {
     [Fact]
     public void FreeToolHoldsCatalogueItemOnGridAndPlacesCopy() {
         var lc = Play.Start();
-        Play.Run("press Alpha3", "click wall x2");
+        Play.Run("press Alpha3", "click lock cursor", "press Mouse0", "press Escape");
+        Assert.DoesNotContain("Exception", Play.Log.ToString());
+        Play.Run("click wall x2");
         Assert.Equal(201, lc.previewF.id);
         Assert.Equal(lc.previewScene, lc.previewF.gameObject.scene);
         Play.Run("wait 30", "press Mouse0");
         var copy = Object.FindObjectsOfType<PrefabData>().Single(p => p.id == 201 && p.gameObject.scene == lc.mainScene);
         Assert.True(copy.visible && copy.onGrid);
         Assert.Same(copy, bs.occupied[copy.slot]);
+
+        Play.Run("scroll 1", "press Tab", "");
+        Assert.Equal(202, lc.previewF.id);
+        Assert.DoesNotContain("Exception", Play.Log.ToString());
     }
 
     [Fact]

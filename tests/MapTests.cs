@@ -30,7 +30,7 @@ public class MapTests : IDisposable {
         Play.Run(lines);
     }
 
-    static string[] Pieces() => Object.FindObjectsOfType<PrefabData>().Where(p => p.visible)
+    static string[] Pieces() => Object.FindObjectsOfType<PrefabData>().Where(p => p.visible && p.gameObject.scene == bs.levelCreator.mainScene)
         .Select(p => p.id + " " + p.slot.m_pos + " " + p.slot.m_rot).OrderBy(s => s).ToArray();
 
     [Fact]
@@ -38,6 +38,7 @@ public class MapTests : IDisposable {
         Play.Start();
         Play.Run("click lock cursor", "", "press Mouse0", "press Escape");
         var saved = Pieces();
+        Assert.True(bs.levelCreator.preview.visible);
         Answer("", "click Save");
         var file = Directory.GetFiles(Path.Combine(dir, "maps")).Single();
         Assert.Matches(@"level \d+ \d+-\d+\.map$", file);

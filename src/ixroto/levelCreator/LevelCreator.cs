@@ -89,11 +89,12 @@ namespace ixroto.levelCreator
                 {
                     // When snapToRot is off and a creator exists, the creator is stored instead.
                     // The hit point is read from the stored piece but written onto the passed one.
-                    // A null value only resets page and, in Create tool, prefered.
+                    // A null value clears the selection and resets page and, in Create tool, prefered.
                     m_selection = (!value.snapToRot && value.creator) ? value.creator : value;
                     value.selectionHitPoint = m_selection.hit;
                     editorControls.Focus(value.transform.position);
                 }
+                else m_selection = null;
                 if (value && value.IsPreview)
                 {
                     value.Generate();
@@ -166,7 +167,7 @@ namespace ixroto.levelCreator
             bool mouseLeftUp = (mouseRightUp && !(selection && preview)) || (Input.GetKeyDown(KeyCode.Mouse2) && lockDreamPanelMouseUp);
             bool mouseMiddleUp = Input.GetKeyDown(KeyCode.Mouse1) && lockDreamPanelMouseUp;
 
-            if (Application.isEditor && Input.GetKeyDown(KeyCode.F))
+            if (Application.isEditor && Input.GetKeyDown(KeyCode.F) && selection)
                 editorControls.FocusCamera(selection.transform.position, 10f);
             if (Screen.lockCursor || EditorControls.escape)
                 altPressed = false;// this thing is because when lockdreampanel mode is off and alt is pressed then you go into lockdream mode and if you don't click it will be stuck, but before that there was a problem where the cursor is stuck when toggleing lockdream mode with mouse, because of this line it has to be here.
@@ -198,7 +199,7 @@ namespace ixroto.levelCreator
                     previewF.pos = Vector3.Lerp(previewF.pos, to, mouseRightUp ? 1f : 30f * Time.deltaTime);
                     previewF.rot = Quaternion.Lerp(previewF.rot, Quaternion.Euler(previewRotation + viewRotation), mouseRightUp ? 1f : Time.deltaTime * 30f);
                 }
-                if (mouseRightUp)
+                if (mouseRightUp && previewF)
                 {
                     PlaySound();
                     Instantiate2(previewF, previewF.pos, previewF.rot);
@@ -339,7 +340,7 @@ namespace ixroto.levelCreator
                 if (preview)
                     preview.visible = true;
             }
-            if (Application.isEditor && Input.GetKeyDown(KeyCode.Mouse3))
+            if (Application.isEditor && Input.GetKeyDown(KeyCode.Mouse3) && preview)
                 preview.ignore++;
             // Moving the mouse faster than 25 units per smoothed second resets paging back to the
             // nearest candidate.
@@ -480,12 +481,22 @@ namespace ixroto.levelCreator
         {
             var p = tool == Tool.Free ? previewF : preview;
             var page = this.page;
-            if ((Input.GetKeyDown(KeyCode.Tab) || Input.GetKeyDown(KeyCode.Mouse2)) && p.prefabGroup.variants.Count > 1)
+            if ((Input.GetKeyDown(KeyCode.Tab) || Input.GetKeyDown(KeyCode.Mouse2)) && p && p.prefabGroup.variants.Count > 1)
             {
-                // The variant index is page modulo the variant count. For example, page 5 with 3
-                // variants picks index 2. Because page is advanced below, repeated presses cycle
-                // through the variants.
-                var newPrefeb = p.prefabGroup.variants[page % p.prefabGroup.variants.Count];
+                // The variant index is page modulo the variant count, counted up from 0 for a
+                // negative page too. For example, page 5 with 3 variants picks index 2, and page -1
+                // picks index 2. Because page is advanced below, repeated presses cycle through the
+                // variants.
+                var count = p.prefabGroup.variants.Count;
+                var newPrefeb = p.prefabGroup.variants[(page % count + count) % count];
+                // In Free tool the variant becomes prefered, and the next Update swaps the ghost
+                // for it as a catalogue click would.
+                if (tool == Tool.Free)
+                {
+                    prefered = newPrefeb;
+                    this.page++;
+                    return;
+                }
 
                 // The old instance is detached from its generators before it is destroyed. The new
                 // one receives the same links and counters and is added back to each generator's
@@ -724,15 +735,16 @@ namespace ixroto.levelCreator
             // request's result is not checked.
             formData.AddField("GetFileName", "\"" + "bstMaps" + "/" + Path.GetFileNameWithoutExtension(opFile) + UnityEngine.Random.Range(0, 99999) + ".bst" + "\"");
             formData.AddBinaryData("bytes", bytes, "file");
-            UnityEngine.Networking.UnityWebRequest req = UnityWebRequest.Post("http://maps.example/cs/asp/", formData);
-            yield return req.SendWebRequest();
+            using (UnityEngine.Networking.UnityWebRequest req = UnityWebRequest.Post("http://maps.example/cs/asp/", formData))
+                yield return req.SendWebRequest();
         }
 
 
 
         /// <summary>
         /// Layout: a Version packet with int 2, then an Unknown packet holding format int 1, a
-        /// count, and id, position and rotation for each visible piece.
+        /// count, and id, position and rotation for each visible piece but the preview and the
+        /// Free tool ghost.
         /// </summary>
         public byte[] Save()
         {
@@ -746,7 +758,7 @@ namespace ixroto.levelCreator
             {
                 bw.Write(1);//format
 
-                PrefabData[] preFabs = FindObjectsOfType<PrefabData>().Where(a => a.visible).ToArray();
+                PrefabData[] preFabs = FindObjectsOfType<PrefabData>().Where(a => a.visible && a != preview && a != previewF).ToArray();
                 bw.Write(preFabs.Length);
                 foreach (var item in preFabs)
                 {
@@ -769,6 +781,7 @@ namespace ixroto.levelCreator
             }
             prefered = null;
             selection = null;
+            lockSelection = false;
             occupied.Clear();
             MemoryStream ms = new MemoryStream(bytes);
             BinaryReader br = new BinaryReader(ms);

@@ -70,8 +70,8 @@ namespace ixroto.levelCreator {
 
         internal int pointsMatch;
         internal HashSet<Vector3> m_points;
-        bool lastSearch;
-        string lastSearchStr = "a";
+        bool lastSearch = true;
+        string lastSearchStr = "";
         internal RaycastHit? selectionHitPoint;
 
         public override bool Equals(object other) {
