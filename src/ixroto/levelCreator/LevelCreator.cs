@@ -160,12 +160,12 @@ namespace ixroto.levelCreator
             bool lockDreamPanelMouseUp = Screen.lockCursor || (altPressed && !alt);
             // Mouse0 held or released this frame. While this is true, the current preview is kept
             // and dragged.
-            bool mouseRight = Input.GetKey(KeyCode.Mouse0) || Input.GetKeyUp(KeyCode.Mouse0);
-            bool mouseRightUp = Input.GetKeyUp(KeyCode.Mouse0) && lockDreamPanelMouseUp;
+            bool mouseLeft = Input.GetKey(KeyCode.Mouse0) || Input.GetKeyUp(KeyCode.Mouse0);
+            bool mouseLeftUp = Input.GetKeyUp(KeyCode.Mouse0) && lockDreamPanelMouseUp;
             // A Mouse0 release selects only when there is not both a selection and a preview.
             // Mouse2 also selects.
-            bool mouseLeftUp = (mouseRightUp && !(selection && preview)) || (Input.GetKeyDown(KeyCode.Mouse2) && lockDreamPanelMouseUp);
-            bool mouseMiddleUp = Input.GetKeyDown(KeyCode.Mouse1) && lockDreamPanelMouseUp;
+            bool selectClick = (mouseLeftUp && !(selection && preview)) || (Input.GetKeyDown(KeyCode.Mouse2) && lockDreamPanelMouseUp);
+            bool mouseRightDown = Input.GetKeyDown(KeyCode.Mouse1) && lockDreamPanelMouseUp;
 
             if (Application.isEditor && Input.GetKeyDown(KeyCode.F) && selection)
                 editorControls.FocusCamera(selection.transform.position, 10f);
@@ -177,11 +177,11 @@ namespace ixroto.levelCreator
             {
                 if (!previewF && preview)
                     prefered = preview;
-                var tr = mouseOverGUI ? mouseOverGUI : prefered;
-                if (tr && (!previewF || tr.id != previewF.id))
+                var held = mouseOverGUI ? mouseOverGUI : prefered;
+                if (held && (!previewF || held.id != previewF.id))
                 {
                     GameManager.Destroy(previewF);
-                    FreeToolAssign(tr);
+                    FreeToolAssign(held);
                 }
                 mouseOverGUI = null;
                 if (previewF)
@@ -196,10 +196,10 @@ namespace ixroto.levelCreator
                     // 30 * deltaTime is about 0.5 per frame at 60 fps, and Lerp clamps it to 1
                     // below about 30 fps. On release the factor is exactly 1, so the placed copy
                     // gets the exact snapped position, not a value between frames.
-                    previewF.pos = Vector3.Lerp(previewF.pos, to, mouseRightUp ? 1f : 30f * Time.deltaTime);
-                    previewF.rot = Quaternion.Lerp(previewF.rot, Quaternion.Euler(previewRotation + viewRotation), mouseRightUp ? 1f : Time.deltaTime * 30f);
+                    previewF.pos = Vector3.Lerp(previewF.pos, to, mouseLeftUp ? 1f : 30f * Time.deltaTime);
+                    previewF.rot = Quaternion.Lerp(previewF.rot, Quaternion.Euler(previewRotation + viewRotation), mouseLeftUp ? 1f : Time.deltaTime * 30f);
                 }
-                if (mouseRightUp && previewF)
+                if (mouseLeftUp && previewF)
                 {
                     PlaySound();
                     Instantiate2(previewF, previewF.pos, previewF.rot);
@@ -207,7 +207,7 @@ namespace ixroto.levelCreator
             }
             else
                 GameManager.Destroy(previewF);
-            if (preview && !mouseRight)
+            if (preview && !mouseLeft)
             {
                 preview.visible = false;
                 preview = null;
@@ -221,7 +221,7 @@ namespace ixroto.levelCreator
             // Layer 2, Unity's Ignore Raycast layer, is masked out. This cast queries the main
             // scene only, because the candidate pieces live in the separate physics scenes.
             cnt = PhysicsMain.Raycast(ray.origin, ray.direction,
-                hits, Mathf.Infinity, ~(1 << 2), QueryTriggerInteraction.UseGlobal);
+                hits, Mathf.Infinity, Physics.DefaultRaycastLayers, QueryTriggerInteraction.UseGlobal);
             // This local shadows the field. Starting at 35 caps the search. Since hits are
             // unsorted, the loop keeps the nearest MeshCollider, and on equal distance the later
             // hit wins. The field is only updated when the nearest hit is under 4.
@@ -252,8 +252,8 @@ namespace ixroto.levelCreator
             // when optimized and lockSelection are both true. In Delete tool, or on a selection
             // click, cnt and hits still hold the main-scene raycast, so the loop below walks those
             // instead.
-            if (tool != Tool.Delete && !mouseLeftUp)
-                cnt = !optimized || !lockSelection || !selection.scene.IsValid() ? (Physics2).SphereCast(ray.origin, .3f, ray.direction, hits, scoreDistance, ~(1 << 2), QueryTriggerInteraction.UseGlobal) : (selection.scene.GetPhysicsScene()).SphereCast(ray.origin, .3f, ray.direction, hits, scoreDistance, ~(1 << 2), QueryTriggerInteraction.UseGlobal);
+            if (tool != Tool.Delete && !selectClick)
+                cnt = !optimized || !lockSelection || !selection.scene.IsValid() ? Physics2.SphereCast(ray.origin, .3f, ray.direction, hits, scoreDistance, Physics.DefaultRaycastLayers, QueryTriggerInteraction.UseGlobal) : selection.scene.GetPhysicsScene().SphereCast(ray.origin, .3f, ray.direction, hits, scoreDistance, Physics.DefaultRaycastLayers, QueryTriggerInteraction.UseGlobal);
             // Without optimized mode or a lock, no candidates are offered.
             if (!optimized && !lockSelection) cnt = 0;
             // A full buffer means further hits were dropped.
@@ -293,7 +293,7 @@ namespace ixroto.levelCreator
                 }
             }
 
-            if (mouseLeftUp)
+            if (selectClick)
             {
                 // Clicking empty space clears the lock. Clicking a piece locks it and selects it.
                 lockSelection = mouseOver;
@@ -318,7 +318,7 @@ namespace ixroto.levelCreator
                     preview = mouseOverGUI;
                     mouseOverGUI = null;
                 }
-                else if (prefered && !mouseRight)
+                else if (prefered && !mouseLeft)
                 {
                     // The exact preferred instance wins. Otherwise any candidate with the same id
                     // is used.
@@ -326,14 +326,14 @@ namespace ixroto.levelCreator
                     if (!preview)
                         preview = previewList.FirstOrDefault(a => a.id == prefered?.id);
                 }
-                if (!preview && !mouseRight)
+                if (!preview && !mouseLeft)
                     preview = previewList.FirstOrDefault();
-                if (preview && !mouseRight)
+                if (preview && !mouseLeft)
                 {
                     holdOffset = preview.pos - cameraTr.position;
                     holdRotation = cameraTr.forward;
                 }
-                if (mouseRight && preview)
+                if (mouseLeft && preview)
                 {
                     preview.pos = cameraTr.position + Quaternion.FromToRotation(holdRotation, cameraTr.forward) * holdOffset;
                 }
@@ -367,14 +367,14 @@ namespace ixroto.levelCreator
 
             // Pieces with generateOnStart are never deleted. Mouse1 while locked only releases the
             // lock.
-            if ((tool == Tool.Delete && mouseRightUp) || (mouseMiddleUp && !lockSelection))
+            if ((tool == Tool.Delete && mouseLeftUp) || (mouseRightDown && !lockSelection))
             {
                 if (mouseOver && !mouseOver.generateOnStart)
                 {
                     Delete(mouseOver);
                 }
             }
-            else if (mouseMiddleUp)
+            else if (mouseRightDown)
             {
                 lockSelection = false;
                 PlaySound(deselect);
@@ -398,7 +398,7 @@ namespace ixroto.levelCreator
                     // The fraction of the selection's neighbours still listed is multiplied by 10
                     // and clamped by Color.Lerp. For example, 3 of 20 gives 1.5, which is fully
                     // white.
-                    var pcper = selection ? ((float)previewList.Count / (float)selection.nearbyGenerated.Count) : 0;
+                    var pcper = selection ? ((float)previewList.Count / selection.nearbyGenerated.Count) : 0;
                     RuntimeDebugDraw.Draw.DrawLine(a, b, Color.Lerp(Color.red, Color.white, pcper * 10));
                     if (!preview)
                         RuntimeDebugDraw.Draw.DrawText(c, string.IsNullOrEmpty(search) ? "Too far!\n1. Press right mouse button\n2. Point at something\n 3. Press left mouse button" : ("nothing found with \"" + search + "\""), Color.red, 20);
@@ -413,7 +413,7 @@ namespace ixroto.levelCreator
             }
             // Releasing Mouse0 commits the preview as the selection. The preview is dropped either
             // way.
-            if (mouseRightUp)
+            if (mouseLeftUp)
             {
                 if (preview != null)
                 {
@@ -480,7 +480,6 @@ namespace ixroto.levelCreator
         void SwapTool()
         {
             var p = tool == Tool.Free ? previewF : preview;
-            var page = this.page;
             if ((Input.GetKeyDown(KeyCode.Tab) || Input.GetKeyDown(KeyCode.Mouse2)) && p && p.prefabGroup.variants.Count > 1)
             {
                 // The variant index is page modulo the variant count, counted up from 0 for a
@@ -488,12 +487,12 @@ namespace ixroto.levelCreator
                 // picks index 2. Because page is advanced below, repeated presses cycle through the
                 // variants.
                 var count = p.prefabGroup.variants.Count;
-                var newPrefeb = p.prefabGroup.variants[(page % count + count) % count];
+                var newPrefab = p.prefabGroup.variants[(page % count + count) % count];
                 // In Free tool the variant becomes prefered, and the next Update swaps the ghost
                 // for it as a catalogue click would.
                 if (tool == Tool.Free)
                 {
-                    prefered = newPrefeb;
+                    prefered = newPrefab;
                     this.page++;
                     return;
                 }
@@ -504,7 +503,7 @@ namespace ixroto.levelCreator
                 foreach (var item in p.generatedBy) item.nearbyGenerated.Remove(p);
                 p.Destroy();
                 var localP = p;
-                preview =prefered = Instantiate(newPrefeb, p.pos, p.rot);
+                preview =prefered = Instantiate(newPrefab, p.pos, p.rot);
                 p = preview;
                 p.generatedBy = localP.generatedBy;
                 p.hit = localP.hit;
@@ -639,11 +638,9 @@ namespace ixroto.levelCreator
                             p.file = file;
                             if (p.Save())
                             {
-                                string v = p.file;
-
                                 // The dialog suggests a .bst name, but the file is always written
                                 // as .map.
-                                v = Path.ChangeExtension(v, ".map");
+                                var v = Path.ChangeExtension(p.file, ".map");
                                 var bytes = Save();
                                 File.WriteAllBytes(v, bytes);
                                 if (!Application.isEditor)
@@ -678,20 +675,19 @@ namespace ixroto.levelCreator
             scroll = GUILayout.BeginScrollView(scroll, false, false, GUIStyle.none, skin.verticalScrollbar);
             int i = 0;
             GUILayout.BeginHorizontal();
-            var c = previewList.GroupBy(a => a.prefabGroup);
+            var candidates = previewList.GroupBy(a => a.prefabGroup);
             // The catalogue shows prefabs that match the search and the current version and are
             // listed variants of their group. At most 30 groups are shown.
-            var d = PrefabCache.prefabs.Where(pad => pad.Search(search) && pad.prefabGroup.version == version && pad.prefabGroup.variants.Contains(pad)).GroupBy(a => a.prefabGroup).Take(30);
-            if (tool == Tool.Free) c = c.Concat(d);
+            var catalogue = PrefabCache.prefabs.Where(pad => pad.Search(search) && pad.prefabGroup.version == version && pad.prefabGroup.variants.Contains(pad)).GroupBy(a => a.prefabGroup).Take(30);
+            if (tool == Tool.Free) candidates = candidates.Concat(catalogue);
             // With an empty search or in Create tool, nearby candidates are listed, plus the
             // catalogue in Free tool. Otherwise the catalogue alone is listed.
-            foreach (var item2 in ((search.Length == 0 || tool == Tool.Create) ? c : d))
+            foreach (var group in ((search.Length == 0 || tool == Tool.Create) ? candidates : catalogue))
             {
-                var item = item2.First();
-                var p = item;
-                var content = new GUIContent(p.name + " x" + item2.Count(), p.icon);
+                var item = group.First();
+                var content = new GUIContent(item.name + " x" + group.Count(), item.icon);
 
-                if (GlowButton(content, prefered?.id == p.id, true, default, GUILayout.Height(64), GetStyle("item", skin.button)))
+                if (GlowButton(content, prefered?.id == item.id, true, default, GUILayout.Height(64), GetStyle("item", skin.button)))
                 {
                     prefered = item;
                     if (tool == Tool.Free)
@@ -768,9 +764,7 @@ namespace ixroto.levelCreator
                 }
             }
 
-            byte[] arr = ms.ToArray();
-
-            return arr;
+            return ms.ToArray();
         }
 
         public void Load(byte[] bytes)
