@@ -12,10 +12,9 @@ public class BaryCentricDistance {
 
 
     public BaryCentricDistance(MeshFilter meshfilter) {
-        var f = meshfilter;
-        tr = f.transform;
-        triangles = f.sharedMesh.triangles;
-        vertices = f.sharedMesh.vertices;
+        tr = meshfilter.transform;
+        triangles = meshfilter.sharedMesh.triangles;
+        vertices = meshfilter.sharedMesh.vertices;
     }
 
     public struct Result {

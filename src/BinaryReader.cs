@@ -124,22 +124,22 @@ public class BinaryReader : System.IO.BinaryReader {
 
     public object ReadValue () {
         byte type = ReadByte();
-        if (type == 1)
+        if (type == ObjectType.Int)
             return ReadInt32();
-        if (type == 3)
+        if (type == ObjectType.String)
             return ReadString();
-        if (type == 2)
+        if (type == ObjectType.Float)
             return ReadSingle();
-        if (type == 5)
+        if (type == ObjectType.Bool)
             return ReadBoolean();
         // Enums travel as an assembly-qualified type name plus the member name, matching
         // WriteValue.
-        if (type == 4) {
+        if (type == ObjectType.Enum) {
             string typeName = ReadString();
             string val = ReadString();
             return Enum.Parse(Type.GetType(typeName), val);
         }
-        if (type == 6)
+        if (type == ObjectType.Bytes)
             return ReadBytes(ReadInt32());
         throw new Exception("Binary reader type not found");
     }
@@ -157,11 +157,11 @@ public class BinaryReader : System.IO.BinaryReader {
             if (c == '\0') {
                 break;
             }
-            sb.Append(c); ;
+            sb.Append(c);
         }
         // The terminator is kept in the returned string, also when the stream ends without one.
         sb.Append('\0');
-        return sb.ToString(); ;
+        return sb.ToString();
     }
 
 

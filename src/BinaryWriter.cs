@@ -23,8 +23,6 @@ public class BinaryWriter : System.IO.BinaryWriter {
             bw = this,
             lastpos = pos,
         };
-        pk.bw = this;
-        pk.lastpos = pos;
         // alloc for length & type
         Write(0);
         Write((int)type);
@@ -91,7 +89,7 @@ public class BinaryWriter : System.IO.BinaryWriter {
         Write(q.w);
     }
 
-    public void WriteVector2Copressed(Vector2 vector2) {
+    public void WriteVector2Compressed(Vector2 vector2) {
         WriteCompressed(vector2.x);
         WriteCompressed(vector2.y);
     }
@@ -110,23 +108,23 @@ public class BinaryWriter : System.IO.BinaryWriter {
     /// </summary>
     public void WriteValue(object o) {
         if (o is int)
-            WriteByte(1).Write((int)o);
+            WriteByte(ObjectType.Int).Write((int)o);
         else if (o is string)
-            WriteByte(3).Write((string)o);
+            WriteByte(ObjectType.String).Write((string)o);
         else if (o is float)
-            WriteByte(2).Write((float)o);
+            WriteByte(ObjectType.Float).Write((float)o);
         else if (o is bool)
-            WriteByte(5).Write((bool)o);
+            WriteByte(ObjectType.Bool).Write((bool)o);
         else if (o is Enum) {
-            WriteByte(4);
+            WriteByte(ObjectType.Enum);
             Write(o.GetType().AssemblyQualifiedName);
             Write(o.ToString());
         }
         else if (o is byte[]) {
-            WriteByte(6);
-            var str = (byte[])o;
-            Write(str.Length);
-            Write(str);
+            WriteByte(ObjectType.Bytes);
+            var bytes = (byte[])o;
+            Write(bytes.Length);
+            Write(bytes);
         }
         else
             throw new Exception("unknown type " + o.GetType());

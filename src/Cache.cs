@@ -14,8 +14,8 @@ public class Cache<T> {
     object refObj;
     Func<object> refFunc;
 
-    public static implicit operator T(Cache<T> exists) {
-        return exists.GetCached();
+    public static implicit operator T(Cache<T> cache) {
+        return cache.GetCached();
     }
     public void Setup(Func<T> Get, Func<object> RefFunc) {
         _get = Get;

@@ -22,7 +22,6 @@ public class EditorControls : bs
         var vp = Camera.main.WorldToViewportPoint(pos);
         // Only the pivot distance changes; the camera itself does not move.
         pivotDist = vp.z;
-        return;
     }
 
     public void Awake() {

@@ -69,7 +69,7 @@ public class HashSet2<TKey> : ISerializationCallbackReceiver, IEnumerable<TKey>,
         return this.hashSet.GetEnumerator();
     }
 
-    public bool Add(TKey prefabDataInstance) {
-        return this.hashSet.Add(prefabDataInstance);
+    public bool Add(TKey item) {
+        return this.hashSet.Add(item);
     }
 }

@@ -61,7 +61,7 @@ public class PacketTests {
         bw.Write(new Quaternion(0.1f, 0.2f, 0.3f, 0.4f));
         bw.Write(new Color(0.1f, 0.2f, 0.3f, 0.4f));
         bw.WriteCompressed(0.5f);
-        bw.WriteVector2Copressed(new Vector2(0, 1));
+        bw.WriteVector2Compressed(new Vector2(0, 1));
         bw.Write(2);
         bw.Write("a");
         bw.Write("b");

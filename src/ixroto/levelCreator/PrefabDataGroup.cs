@@ -31,7 +31,7 @@ namespace ixroto.levelCreator {
 			// KeyNotFoundException if either rounded direction has no entry in area.
 			return area[iv] + area[-iv];
 		}
-		public bool symetric => type != Mirror.None;
+		public bool symmetric => type != Mirror.None;
 		internal Dictionary<Slot, PrefabDataInstance> m_nearbyHash;
 		internal Dictionary<Slot, PrefabDataInstance> nearbyHash {
 			get {

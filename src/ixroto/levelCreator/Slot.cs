@@ -7,8 +7,8 @@ namespace ixroto.levelCreator {
 public struct Slot : System.IEquatable<Slot> {
 	public PrefabDataGroup pd;
 	public Vector3Int m_pos, m_rot;
-	public Slot(PrefabDataGroup id, Vector3 pos, Quaternion rot) {
-		pd = id;
+	public Slot(PrefabDataGroup group, Vector3 pos, Quaternion rot) {
+		pd = group;
 		// Scaled by 100 before rounding, e.g. x 1.234 becomes 123.
 		m_pos = Vector3Int.RoundToInt(pos * 100);
 		m_rot = Vector3Int.RoundToInt(rot.eulerAngles);
