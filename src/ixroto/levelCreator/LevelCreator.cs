@@ -467,11 +467,11 @@ namespace ixroto.levelCreator
         {
             GetComponent<AudioSource>().PlayOneShot(this.sounds.Random());
         }
-        void SetTool(Tool tool1)
+        void SetTool(Tool newTool)
         {
             // Choosing the current tool again keeps prefered.
-            if (tool1 != tool) prefered = null;
-            tool = tool1;
+            if (newTool != tool) prefered = null;
+            tool = newTool;
         }
         /// <summary>
         /// Tab or Mouse2 replaces the current preview (previewF in Free tool) with another variant
